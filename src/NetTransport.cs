@@ -211,7 +211,17 @@ public class NetTransport : MonoBehaviour {
             return;
         }
 
-        int dataLength = netData.tcpClient.Client.EndReceive(ar);
+        int dataLength;
+        try
+        {
+            dataLength = netData.tcpClient.Client.EndReceive(ar);
+        }
+        catch (Exception e)
+        {
+            //连接已关闭（超时重连或断开）时，未完成的接收被取消
+            DebugText.Log("ReceiveCallBack:" + e.Message, GetDebugLevel(netData));
+            return;
+        }
         if (dataLength > 0)
         {
             netData.packetLength += dataLength;
