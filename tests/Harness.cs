@@ -81,6 +81,7 @@ public sealed class Harness : IDisposable
 	//the Lua game as LuaManager starts it, from an LS bundle already downloaded
 	public void StartLua()
 	{
+		Directory.CreateDirectory(dataPath);
 		File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "cdn", "Android", "LS.unity3d"), Path.Combine(dataPath, "LS.unity3d"));
 		SdkManager.self.gameObject.AddComponent<LuaManager>();
 		Assert(Until(() => Lua("calls") != null), "Lua started");
