@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using MiniJSON2;
 using UnityEngine;
 using UnityEngine.UI;
@@ -98,6 +101,36 @@ public class GameEntryTests
 			}));
 			Assert.False(boxShown);
 			Assert.Equal(downloads, Engine.Log.Count(l => l.Contains("Down Path:")));
+		}
+	}
+
+	[Fact]
+	public void ADownloadNamedOutsideTheDataFolderIsRefused()
+	{
+		using (Harness h = new Harness())
+		using (HttpListener gate = new HttpListener())
+		{
+			//a gate and CDN of the test's own, whose Md5Config names a file outside the data folder
+			string url = "http://127.0.0.1:" + Harness.FreePort();
+			gate.Prefixes.Add(url + "/");
+			gate.Start();
+			Task.Run(() =>
+			{
+				while (gate.IsListening)
+				{
+					HttpListenerContext context = gate.GetContext();
+					string path = context.Request.Url.AbsolutePath;
+					byte[] body = Encoding.UTF8.GetBytes(path == "/api/get_server" ? "{\"Result\":0,\"Ver\":\"9\",\"Cdn\":\"" + url + "/\"}"
+						: path.Contains("Md5Config") ? "{\"../outside\":[\"0\",\"1\"]}" : "x");
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			});
+			Assert.True(Harness.Until(Harness.LoggedIn));
+			Config.GATE_SERVER = url;
+			Harness.Click("tra_ServerBtn/btn_StartGame");
+			Assert.True(Harness.Until(() => Harness.TextOf("BoxPanel/text_Box") == "Write Assets Error"));
+			Assert.False(File.Exists(Path.Combine(h.dataPath, "..", "outside.unity3d")));
 		}
 	}
 
