@@ -255,8 +255,8 @@ public class GateServer : IDisposable
 				{
 					string request = Encoding.UTF8.GetString(Xor(frame.Skip(4).ToArray()));
 					JsonObject reply = new JsonObject { ["Result"] = 0, ["Request"] = request };
-					byte[] reply_bytes = Encoding.UTF8.GetBytes(reply.ToJsonString());
-					byte[] answer = new byte[] { (byte)((reply_bytes.Length + 2) >> 8), (byte)((reply_bytes.Length + 2) & 0xff), frame[2], frame[3] }.Concat(Xor(reply_bytes)).ToArray();
+					byte[] replyBytes = Encoding.UTF8.GetBytes(reply.ToJsonString());
+					byte[] answer = new byte[] { (byte)((replyBytes.Length + 2) >> 8), (byte)((replyBytes.Length + 2) & 0xff), frame[2], frame[3] }.Concat(Xor(replyBytes)).ToArray();
 					stream.Write(answer, 0, answer.Length);
 				}
 			}
