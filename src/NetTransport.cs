@@ -26,7 +26,7 @@ public class NetTransport : MonoBehaviour {
 
     public static void Init()
     {
-        netData = new NetData("gate.game.example", 4043, 
+        netData = new NetData(NetInfo.Public_IP, 4043, 
             true, true,
             NetInfo.Game_Protocol_Info, ErrorCallBack);
     }

@@ -110,8 +110,8 @@ public class NetworkTests
 			h.StartLua();
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			Peer(listener, frame => new byte[] { 0xff, 0xff, 1, 1 });
+			NetInfo.Public_IP = "127.0.0.1";
 			NetTransport.Init();
-			NetTransport.netData.ip = "127.0.0.1";
 			NetTransport.netData.port = PortOf(listener);
 			NetTransport.netData.callPacketList.Add(new NetPacket(1, 1, "{}", null));
 			Assert.True(Harness.Until(() => Harness.Lua("socketError") != null));

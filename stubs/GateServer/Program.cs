@@ -8,7 +8,7 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		int httpPort = args.Length > 0 ? int.Parse(args[0]) : 8650;
-		int tcpPort = args.Length > 1 ? int.Parse(args[1]) : 8651;
+		int tcpPort = args.Length > 1 ? int.Parse(args[1]) : 4043;
 		string dataPath = args.Length > 2 ? args[2] : Path.Combine(AppContext.BaseDirectory, "data");
 		using (GateServer server = new GateServer(dataPath, httpPort, tcpPort))
 		{
