@@ -45,8 +45,8 @@ public class GateServer : IDisposable
 		http.Start();
 		tcp = new TcpListener(IPAddress.Loopback, tcpPort);
 		tcp.Start();
-		Task.Run(ServeHttp);
-		Task.Run(ServeTcp);
+		Task.Run(() => Serve(http.GetContextAsync, Answer));
+		Task.Run(() => Serve(tcp.AcceptTcpClientAsync, Talk));
 	}
 
 	public void Dispose()
@@ -55,20 +55,21 @@ public class GateServer : IDisposable
 		tcp.Stop();
 	}
 
-	async Task ServeHttp()
+	// Accepts until the listener is closed; each accepted one is handled on its own task.
+	static async Task Serve<T>(Func<Task<T>> accept, Action<T> handle)
 	{
 		while (true)
 		{
-			HttpListenerContext context;
+			T accepted;
 			try
 			{
-				context = await http.GetContextAsync();
+				accepted = await accept();
 			}
 			catch (Exception)
 			{
 				return;
 			}
-			_ = Task.Run(() => Answer(context));
+			_ = Task.Run(() => handle(accepted));
 		}
 	}
 
@@ -205,23 +206,6 @@ public class GateServer : IDisposable
 		}
 		string full = Path.GetFullPath(Path.Combine(root, rest));
 		return full.StartsWith(root) && File.Exists(full) ? File.ReadAllBytes(full) : null;
-	}
-
-	async Task ServeTcp()
-	{
-		while (true)
-		{
-			TcpClient client;
-			try
-			{
-				client = await tcp.AcceptTcpClientAsync();
-			}
-			catch (Exception)
-			{
-				return;
-			}
-			_ = Task.Run(() => Talk(client));
-		}
 	}
 
 	void Talk(TcpClient client)
