@@ -88,17 +88,37 @@ public class NetTransport : MonoBehaviour {
         Array.Clear(netData.buffer, 0, netData.BUFFER_LENGTH);
         //Current net timing tag open.
         TimingRun(true, netData);
-        netData.tcpClient.Client.BeginConnect(netData.ip, netData.port,
-            ConnectCallBack, netData);
+        TcpClient tcpClient = netData.tcpClient;
+        tcpClient.Client.BeginConnect(netData.ip, netData.port,
+            ar => ConnectCallBack(ar, tcpClient), netData);
     }
 
-    static void ConnectCallBack(IAsyncResult ar)
+    static void ConnectCallBack(IAsyncResult ar, TcpClient tcpClient)
     {
         NetData netData = (NetData)ar.AsyncState;
-        netData.tcpClient.Client.EndConnect(ar);
+        try
+        {
+            tcpClient.Client.EndConnect(ar);
+        }
+        catch (Exception e)
+        {
+            //连接失败或已被超时重连关闭时，由计时器重新连接
+            DebugText.Log("ConnectCallBack:" + e.Message, GetDebugLevel(netData));
+            return;
+        }
+        //超时重连后，旧连接的回调不再处理
+        if (tcpClient != netData.tcpClient)
+        {
+            return;
+        }
         netData.netState = NetStatus.CONNECTED;
         //Current net timing tag close.
         TimingRun(false, netData, true);
+        //长连接在连接后开始接收，之后每次收到消息后继续接收
+        if (!netData.isShortClient)
+        {
+            ReceiveStart(netData);
+        }
         if (netData.ConnectOverEvent != null)
         {
             netData.ConnectOverEvent();
@@ -176,7 +196,11 @@ public class NetTransport : MonoBehaviour {
     {
         NetData netData = (NetData)ar.AsyncState;
         netData.tcpClient.Client.EndSend(ar);
-        ReceiveStart(netData);
+        //短链接每次发送后接收回复
+        if (netData.isShortClient)
+        {
+            ReceiveStart(netData);
+        }
     }
 
     /// <summary>
@@ -280,14 +304,16 @@ public class NetTransport : MonoBehaviour {
                     }
                     else
                     {
-                        //包未收完，继续接收包
+                        //包未收完，未收完的部分移到缓冲区开头，继续接收包
+                        Array.Copy(netData.buffer, packetBeginIndex, netData.buffer, 0, netData.packetLength);
                         ReceiveStart(netData);
                         return;
                     }
                 }
                 else
                 {
-                    //包未收完，继续接收包
+                    //包未收完，未收完的部分移到缓冲区开头，继续接收包
+                    Array.Copy(netData.buffer, packetBeginIndex, netData.buffer, 0, netData.packetLength);
                     ReceiveStart(netData);
                     return;
                 }
@@ -306,8 +332,10 @@ public class NetTransport : MonoBehaviour {
         }
         else
         {
-            //包未收完，继续接收包
-            ReceiveStart(netData);
+            //服务器已断开连接
+            DebugText.Log("ReceiveCallBackError", DebugLevel.ERROR);
+            CloseConnect(netData);
+            netData.ErrorCallBack("ReceiveCallBackError");
             return;
         }
     }
@@ -420,7 +448,10 @@ public class NetTransport : MonoBehaviour {
 
         if (serverPacket != null)
         {
-            netData.backPacketList.Add(serverPacket);
+            lock (netData.backPacketList)
+            {
+                netData.backPacketList.Add(serverPacket);
+            }
         }
     }
 
@@ -431,8 +462,12 @@ public class NetTransport : MonoBehaviour {
     {
         if (netData != null && netData.backPacketList.Count > 0)
         {
-            NetPacket netPacket = netData.backPacketList[0];
-            netData.backPacketList.RemoveAt(0);
+            NetPacket netPacket;
+            lock (netData.backPacketList)
+            {
+                netPacket = netData.backPacketList[0];
+                netData.backPacketList.RemoveAt(0);
+            }
             netPacket.CallBack();
         }
     }
