@@ -440,7 +440,9 @@ public class StartUp : MonoBehaviour
 					}
 					catch(System.Exception)
 					{
+						//资源未保存时停止更新，不保存版本也不运行lua脚本
 						BoxPlane.OpenInfoPlane("Write Assets Error");
+						yield break;
 					}
 				}
 				else

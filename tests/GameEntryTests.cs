@@ -131,6 +131,9 @@ public class GameEntryTests
 			Harness.Click("tra_ServerBtn/btn_StartGame");
 			Assert.True(Harness.Until(() => Harness.TextOf("BoxPanel/text_Box") == "Write Assets Error"));
 			Assert.False(File.Exists(Path.Combine(h.dataPath, "..", "outside.unity3d")));
+			//the update stops there: no version saved, no Lua start
+			Assert.False(Harness.Until(() => Engine.Log.Contains("[NORMAL] Lua Run"), 1f));
+			Assert.Equal("1.5.0", PlayerPrefs.GetString("Version"));
 		}
 	}
 
