@@ -155,11 +155,17 @@ public class SdkManager : MonoBehaviour
 			if(www.error != null)
 			{
 				DebugText.Log(www.error);
-				BoxPlane.OpenInfoPlane("GetServerInfo Error", null);
+				// After an error the gate is asked again when the error box is confirmed; the wait
+				// panel is hidden meanwhile.
+				LoginPlane.SetWaitPlane(false);
+				BoxPlane.OpenInfoPlane("GetServerInfo Error", ()=>self.StartCoroutine(GetServerInfo()));
 			}
-			// Retries with no limit and no delay until the gate answers with text; the wait panel
-			// stays shown meanwhile.
-			self.StartCoroutine(GetServerInfo()); // 重连
+			else
+			{
+				// A gate that did not answer in time, or answered with no text, is asked again at once.
+				self.StartCoroutine(GetServerInfo()); // 重连
+			}
+			www.Dispose();
 		}
 		else
 		{

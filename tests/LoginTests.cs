@@ -93,6 +93,26 @@ public class LoginTests
 	}
 
 	[Fact]
+	public void AGateErrorAtLoginShowsOneBoxWhoseOkAsksAgain()
+	{
+		using (Harness h = new Harness())
+		{
+			Assert.True(Harness.Until(Harness.LoggedIn));
+			Harness.Click("btn_Login");
+			Harness.Click("BoxPanel/btn_True");
+			string gate = Config.GATE_SERVER;
+			Config.GATE_SERVER = "http://127.0.0.1:" + Harness.FreePort();
+			Harness.Click("btn_Server");
+			Assert.True(Harness.Until(() => Harness.TextOf("BoxPanel/text_Box") == "GetServerInfo Error"));
+			Assert.False(Harness.Until(() => Engine.Log.Count(l => l.Contains("Connection refused")) > 1, 1f));
+			Assert.Null(GameObject.Find("WaitPlane"));
+			Config.GATE_SERVER = gate;
+			Harness.Click("BoxPanel/btn_Confirm");
+			Assert.True(Harness.Until(Harness.LoggedIn));
+		}
+	}
+
+	[Fact]
 	public void EscapeAsksAndOkQuits()
 	{
 		using (Harness h = new Harness())
