@@ -168,6 +168,7 @@ public class StartUp : MonoBehaviour
 				DebugText.Log(www.error);
 				BoxPlane.OpenInfoPlane("GetReviewIE Error");
 			}
+			www.Dispose();
 			requestGateCount++;
 			if(requestGateCount>= REQUEST_GATE_LIMIT)
 			{
@@ -218,6 +219,7 @@ public class StartUp : MonoBehaviour
 				DebugText.Log(www.error);
 				BoxPlane.OpenInfoPlane("GetServerStatusIE Error");
 			}
+			www.Dispose();
 			SetServerState(StartupStatus.GET_SERVER_STATUS);
 			yield break;
 		}
