@@ -262,8 +262,8 @@ public class LoginPlane : MonoBehaviour
 		}
 
 		serverObj.transform.FindChild("text_ServerName").GetComponent<Text>().text = serverInfo.serverName;//服务器名称
-		// The listener is added on every refresh, so a reused entry collects several handlers for
-		// the same click.
+		// A reused entry drops the listener of the earlier refresh, so a click selects only this server.
+		serverObj.GetComponent<Button>().onClick.RemoveAllListeners();
 		serverObj.GetComponent<Button>().onClick.AddListener(()=>{//添加服务器UI点击事件
 			self.serverText.text = serverInfo.serverName;
 			StartUp.SetSelectServerInfo(serverInfo);
