@@ -176,7 +176,7 @@ public class FoundPlane : MonoBehaviour {
         BoxPlane.OpenInfoPlane(TextManager.GetText(21));
     }
 
-    public static void DestorySelf()
+    public static void DestroySelf()
     {
         if (self != null)
         {

@@ -96,9 +96,9 @@ public class LoadingPlane : MonoBehaviour {
         }
     }
 
-    public static void SetLoadingStatue(StartupStatus status)
+    public static void SetLoadingStatus(StartupStatus status)
     {
-        self.SetStatueInfo(status);
+        self.SetStatusInfo(status);
     }
 
     public static void StartLoading(StartupStatus status)
@@ -116,8 +116,8 @@ public class LoadingPlane : MonoBehaviour {
     {
         loadingPlaneObj.SetActive(true);
         PlayLoginSou();
-        FoundPlane.DestorySelf();
-        LoginPlane.DestorySelf();
+        FoundPlane.DestroySelf();
+        LoginPlane.DestroySelf();
         StartUp.SetServerState(status);
     }
 
@@ -125,7 +125,7 @@ public class LoadingPlane : MonoBehaviour {
     /// 设置当前状态
     /// </summary>
     /// <param name="_status"></param>
-    private void SetStatueInfo(StartupStatus _status)
+    private void SetStatusInfo(StartupStatus _status)
     {
         status = _status;
         switch (status)

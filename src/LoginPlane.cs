@@ -410,7 +410,7 @@ public class LoginPlane : MonoBehaviour
 
 	public static void SetWaitPlane (bool isShow)
 	{
-		// Returns quietly when the login screen no longer exists, for example after DestorySelf.
+		// Returns quietly when the login screen no longer exists, for example after DestroySelf.
 		if(self == null)
 		{
 			return;
@@ -422,7 +422,7 @@ public class LoginPlane : MonoBehaviour
 		self.waitPlaneObj.SetActive(isShow);
 	}
 
-	public static void DestorySelf ()
+	public static void DestroySelf ()
 	{
 		AssetBundleManager.UnloadAsset("Config");
 		AssetBundleManager.UnloadAsset(LOGIN_PLANE_PATH);

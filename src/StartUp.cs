@@ -83,11 +83,11 @@ public class StartUp : MonoBehaviour
 		}
 	}
 
-	public static void SetServerState(StartupStatus newStatue)
+	public static void SetServerState(StartupStatus newStatus)
 	{
 		if (self != null) {
-			self._status = newStatue;
-			LoadingPlane.SetLoadingStatue (self.status);
+			self._status = newStatus;
+			LoadingPlane.SetLoadingStatus (self.status);
 		}
 	}
 
@@ -413,8 +413,8 @@ public class StartUp : MonoBehaviour
 					}
 					float currentLen = currentSumLen + assetInfo.GetCurrentLen(www.progress);
 					int currentProgress = (int)((currentLen / (float)downloadSumLen)*100);
-					string currentDownlaodInfo = "("+currentProgress.ToString()+")";
-					LoadingPlane.SetLoadingOtherText(currentDownlaodInfo);
+					string currentDownloadInfo = "("+currentProgress.ToString()+")";
+					LoadingPlane.SetLoadingOtherText(currentDownloadInfo);
 					yield return null;
 				}
 				if(www.error == null)
