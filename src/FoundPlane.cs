@@ -36,7 +36,7 @@ public class FoundPlane : MonoBehaviour {
             {
                 SetClick(false);
                 StartUp.SetServerRoleName(inputField.text);
-                StartUp.SetServerState(StartupStatus.GET_SERVER_STATUS);
+                StartUp.SetStartupStatus(StartupStatus.GET_SERVER_STATUS);
             }
             else
             {

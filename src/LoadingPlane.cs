@@ -75,7 +75,7 @@ public class LoadingPlane : MonoBehaviour {
                     if (currentProgress >= 1)
                     {
                         //开始切场景
-                        StartUp.SetServerState(StartupStatus.SHOW_GAME);
+                        StartUp.SetStartupStatus(StartupStatus.SHOW_GAME);
                     }
                     break;
                 default:
@@ -118,7 +118,7 @@ public class LoadingPlane : MonoBehaviour {
         PlayLoginSou();
         FoundPlane.DestroySelf();
         LoginPlane.DestroySelf();
-        StartUp.SetServerState(status);
+        StartUp.SetStartupStatus(status);
     }
 
     /// <summary>

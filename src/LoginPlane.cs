@@ -212,7 +212,7 @@ public class LoginPlane : MonoBehaviour
 		allServerPrefabObj = serverInfoObj.transform.FindChild("AllServerList/Content/ServerList").gameObject;
 
 		UpdateTextInfo();//更新UI信息
-		StartUp.SetServerState(StartupStatus.GET_REVIEW);
+		StartUp.SetStartupStatus(StartupStatus.GET_REVIEW);
 		// The delays play the title sound first, then show the title effects 0.2 seconds later.
 		yield return new WaitForSeconds(1.2f);
 

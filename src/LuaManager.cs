@@ -37,9 +37,9 @@ public class LuaManager : MonoBehaviour
 		luaState.DoString(script);
 
 		gameObject.AddComponent<GlobalMain>();
-		StartUp.SetServerState(StartupStatus.INIT_UI);
+		StartUp.SetStartupStatus(StartupStatus.INIT_UI);
 		yield return null;
-		StartUp.SetServerState(StartupStatus.START_GAME);
+		StartUp.SetStartupStatus(StartupStatus.START_GAME);
 	}
 
 	void OnDestroy()

@@ -83,7 +83,7 @@ public class StartUp : MonoBehaviour
 		}
 	}
 
-	public static void SetServerState(StartupStatus newStatus)
+	public static void SetStartupStatus(StartupStatus newStatus)
 	{
 		if (self != null) {
 			self._status = newStatus;
@@ -96,49 +96,49 @@ public class StartUp : MonoBehaviour
 		//获取审核状态
 		if( status == StartupStatus.GET_REVIEW )
 		{
-			SetServerState (StartupStatus.GET_REVIEW_ING);
+			SetStartupStatus (StartupStatus.GET_REVIEW_ING);
 			StartCoroutine( GetReviewIE() );
 		}
 		//获取服务器信息
 		else if( status == StartupStatus.GET_SERVER_STATUS )
 		{
-			SetServerState(StartupStatus.GET_SERVER_STATUS_ING);
+			SetStartupStatus(StartupStatus.GET_SERVER_STATUS_ING);
 			StartCoroutine( GetServerStatusIE() );
 		}
 		//检查游戏更新资源与本地资源是否相同
 		else if( status == StartupStatus.CHECK_ASSETS_UPDATE )
 		{
-			SetServerState(StartupStatus.CHECK_ASSETS_UPDATE_ING);
+			SetStartupStatus(StartupStatus.CHECK_ASSETS_UPDATE_ING);
 			StartCoroutine( CheckAssetsUpdate() );
 		}
 		//下载资源
 		else if( status == StartupStatus.DOWNLOAD_ASSETS )
 		{
-			SetServerState(StartupStatus.DOWNLOAD_ASSETS_ING);
+			SetStartupStatus(StartupStatus.DOWNLOAD_ASSETS_ING);
 			StartCoroutine( DownloadAssetsIE() );
 		}
 		//运行lua脚本
 		else if(status == StartupStatus.ADD_LUA)
 		{
-			SetServerState(StartupStatus.ADD_LUA_ING);
+			SetStartupStatus(StartupStatus.ADD_LUA_ING);
 			AddLuaScript();
 		}
 		//初始化界面
 		else if( status == StartupStatus.INIT_UI )
 		{
-			SetServerState(StartupStatus.INIT_UI_ING);
+			SetStartupStatus(StartupStatus.INIT_UI_ING);
 			StartCoroutine(InitUiIE ());
 		}
 		//开始游戏
 		else if( status == StartupStatus.START_GAME )
 		{
-			SetServerState(StartupStatus.START_GAME_ING);
+			SetStartupStatus(StartupStatus.START_GAME_ING);
 			DebugText.Log("StartGame");
 		}
 		//显示游戏界面
 		else if( status == StartupStatus.SHOW_GAME )
 		{
-			SetServerState(StartupStatus.SHOW_GAME_ING);
+			SetStartupStatus(StartupStatus.SHOW_GAME_ING);
 			BoxPlane.DestroySelf();
 			LoadingPlane.DestroySelf();
 			GameObject.Destroy(self.GetComponent<StartUp>());
@@ -147,7 +147,7 @@ public class StartUp : MonoBehaviour
 		}
 		else if( status == StartupStatus.GET_NOTICE )
 		{
-			SetServerState(StartupStatus.GET_NOTICE_ING);
+			SetStartupStatus(StartupStatus.GET_NOTICE_ING);
 			StartCoroutine( GetNoticeInfoIE() );
 		}
 	}
@@ -172,11 +172,11 @@ public class StartUp : MonoBehaviour
 			requestGateCount++;
 			if(requestGateCount>= REQUEST_GATE_LIMIT)
 			{
-				SetServerState(StartupStatus.GET_NOTICE);
+				SetStartupStatus(StartupStatus.GET_NOTICE);
 			}
 			else
 			{
-				SetServerState(StartupStatus.GET_REVIEW);
+				SetStartupStatus(StartupStatus.GET_REVIEW);
 			}
 			yield break;
 		}
@@ -220,7 +220,7 @@ public class StartUp : MonoBehaviour
 				BoxPlane.OpenInfoPlane("GetServerStatusIE Error");
 			}
 			www.Dispose();
-			SetServerState(StartupStatus.GET_SERVER_STATUS);
+			SetStartupStatus(StartupStatus.GET_SERVER_STATUS);
 			yield break;
 		}
 		DebugText.Log (www.text);
@@ -238,7 +238,7 @@ public class StartUp : MonoBehaviour
 			assetsVersion = serverInfoJson.ToString("CdnVer");
             if (LoginPlane.self == null)
             {
-                SetServerState(StartupStatus.CHECK_ASSETS_UPDATE);
+                SetStartupStatus(StartupStatus.CHECK_ASSETS_UPDATE);
             }
             else
             {
@@ -293,7 +293,7 @@ public class StartUp : MonoBehaviour
 				DebugText.Log(www.error);
 				BoxPlane.OpenInfoPlane("CheckAssetsUpdate Error");
 			}
-			SetServerState (StartupStatus.CHECK_ASSETS_UPDATE);
+			SetStartupStatus (StartupStatus.CHECK_ASSETS_UPDATE);
 			yield break;
 		}
 		downloadInfoList.Clear ();
@@ -355,7 +355,7 @@ public class StartUp : MonoBehaviour
 		//如果资源不需要下载，进入初始化lua脚本状态
 		if(downloadInfoList.Count == 0)
 		{
-			SetServerState(StartupStatus.ADD_LUA);
+			SetStartupStatus(StartupStatus.ADD_LUA);
 		}
 		//如果需要下载，但是配置文件没有下载信息，马上进行下载。如果有则开启信息框
 		else
@@ -386,7 +386,7 @@ public class StartUp : MonoBehaviour
 
 	private static void DownloadAssets()
 	{
-		SetServerState(StartupStatus.DOWNLOAD_ASSETS);
+		SetStartupStatus(StartupStatus.DOWNLOAD_ASSETS);
 	}
 
 	//下载assetBundle文件
@@ -455,7 +455,7 @@ public class StartUp : MonoBehaviour
 			}
 		}
 		PlayerPrefs.SetString(VERSION_KEY, NetInfo.Client_version);
-		SetServerState(StartupStatus.ADD_LUA);
+		SetStartupStatus(StartupStatus.ADD_LUA);
 	}
 
 	private static bool IsInsideDataPath(string path)
@@ -473,7 +473,7 @@ public class StartUp : MonoBehaviour
 		{
 			OpenNoticeInfo(new JSON{ serialized = www.text });
 		}
-		SetServerState(StartupStatus.GET_REVIEW);
+		SetStartupStatus(StartupStatus.GET_REVIEW);
 	}
 
 	private static void OpenNoticeInfo(MiniJSON2.JSON serverInfoJson)
