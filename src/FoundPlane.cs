@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 public class FoundPlane : MonoBehaviour {
-    private const string LOGIN_PLANE_PATH = "LoginPlane/FoundPlane";
+    private const string FOUND_PLANE_PATH = "LoginPlane/FoundPlane";
     public static FoundPlane self;
     public SkeletonDataAsset[] roleSkeletonArr;
 
@@ -79,9 +79,9 @@ public class FoundPlane : MonoBehaviour {
         inputField.text = GetRandomName();
     }
 
-    void ChangeRoleSex(bool isTrue)
+    void ChangeRoleSex(bool isOn)
     {
-        if (isTrue)
+        if (isOn)
         {
             for (int i = 0; i < sexToggleArr.Length; i++)
             {
@@ -113,8 +113,8 @@ public class FoundPlane : MonoBehaviour {
     /// <returns></returns>
     IEnumerator CreatePlaneIE()
     {
-        yield return StartCoroutine(AssetBundleManager.DownloadAssetBundle(LOGIN_PLANE_PATH, AssetBundleManager.AddAssetBundle));
-        InitPlaneData(Instantiate(AssetBundleManager.GetAssetBundle(LOGIN_PLANE_PATH).mainAsset) as GameObject);
+        yield return StartCoroutine(AssetBundleManager.DownloadAssetBundle(FOUND_PLANE_PATH, AssetBundleManager.AddAssetBundle));
+        InitPlaneData(Instantiate(AssetBundleManager.GetAssetBundle(FOUND_PLANE_PATH).mainAsset) as GameObject);
     }
 
     /// <summary>
@@ -180,7 +180,7 @@ public class FoundPlane : MonoBehaviour {
     {
         if (self != null)
         {
-            AssetBundleManager.UnloadAsset(LOGIN_PLANE_PATH);
+            AssetBundleManager.UnloadAsset(FOUND_PLANE_PATH);
             Destroy(self.planeObj);
             Destroy(self);
         }

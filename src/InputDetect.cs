@@ -9,9 +9,9 @@ public class InputDetect :  MonoBehaviour
 	public static bool IsMatchGuildDemand(string inputText)
 	{
 		bool ret = false;
-		Regex reg1 = new Regex(regexStr);
+		Regex regex = new Regex(regexStr);
 		//判断是否符合正则
-		if(reg1.IsMatch(inputText))
+		if(regex.IsMatch(inputText))
 		{
 			ret = true;
 		}

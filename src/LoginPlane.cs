@@ -278,12 +278,12 @@ public class LoginPlane : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The flat array holds one record per numberFix strings. The all-server list uses 3 (id, name,
-	/// state); the player list uses 2 (id, player name).
+	/// The flat array holds one record per fieldsPerRecord strings. The all-server list uses 3 (id,
+	/// name, state); the player list uses 2 (id, player name).
 	/// </summary>
 	void InitServerList(GameObject prefabObj,string[] listInfoStrArr,bool isAllServer)
 	{
-		int numberFix = isAllServer ? 3 : 2;
+		int fieldsPerRecord = isAllServer ? 3 : 2;
 		int j = 1;
 		// The index is 1-based, and a record is handled once its last field is reached, so a
 		// trailing partial record is ignored.
@@ -291,7 +291,7 @@ public class LoginPlane : MonoBehaviour
 		{
 			// Example: for the all-server list, i = 3 reads the id at 0, the name at 1 and the
 			// state at 2.
-			if(i % numberFix == 0)
+			if(i % fieldsPerRecord == 0)
 			{
 				GameObject serverObj = null;
 				List<GameObject> serverObjList = isAllServer ? allServerObjList : playServerObjList;
@@ -317,7 +317,7 @@ public class LoginPlane : MonoBehaviour
 				}
 				serverObj.transform.localScale = Vector3.one;
 				serverObj.SetActive(true);
-				int serverId = int.Parse(listInfoStrArr[i - numberFix]);
+				int serverId = int.Parse(listInfoStrArr[i - fieldsPerRecord]);
 				serverObj.name = "ServerList"+serverId;
 				ServerInfo serverInfo = null;
 				if(isAllServer)//如果是所有服务器
