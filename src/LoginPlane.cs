@@ -53,7 +53,7 @@ public class LoginPlane : MonoBehaviour
 		// Example: a 1280x720 reference gives about 1.78; a 1024x768 screen gives about 1.33, so
 		// newScreenValue is about 0.75.
 		float baseScreenValue = canvasScaler.referenceResolution.x/canvasScaler.referenceResolution.y;//设计的标准分辨率
-		float realScreenValue = (float)Screen.width/(float)Screen.height;//现在的分辨率
+		float realScreenValue = (float)Screen.width/Screen.height;//现在的分辨率
 		// Only a screen narrower than the reference shrinks the value; wider screens keep 1.
 		if(baseScreenValue > realScreenValue)//缩小而变大的情况
 		{

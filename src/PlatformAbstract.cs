@@ -98,6 +98,6 @@ public class PlatformAbstract : MonoBehaviour
 		{
 			return;
 		}
-		unityActivity.CallStatic("SdkEnterFun", (int)interfaceId,info);
+		unityActivity.CallStatic("SdkEnterFun", interfaceId,info);
 	}
 }

@@ -347,7 +347,7 @@ public class StartUp : MonoBehaviour
 				}
 			}
 			checkSum++;
-			int checkProgress = (int)((float)checkSum / (float)checkCount * 100);
+			int checkProgress = (int)((float)checkSum / checkCount * 100);
 			string currentCheckInfo = "("+checkProgress.ToString()+")";
 			LoadingPlane.SetLoadingOtherText(currentCheckInfo);
 		}
@@ -375,7 +375,7 @@ public class StartUp : MonoBehaviour
 				if(downloadInfoStr.Contains("@1"))
 				{
 					float showDownloadLen = (int)((float)downloadLen/100000);
-					showDownloadLen = (float)showDownloadLen/10;
+					showDownloadLen = showDownloadLen/10;
 					downloadInfoStr = downloadInfoStr.Replace("@1", showDownloadLen.ToString());
 				}
 				BoxPlane.OpenInfoPlane(downloadInfoStr, DownloadAssets);
@@ -412,7 +412,7 @@ public class StartUp : MonoBehaviour
 						break;
 					}
 					float currentLen = currentSumLen + assetInfo.GetCurrentLen(www.progress);
-					int currentProgress = (int)((currentLen / (float)downloadSumLen)*100);
+					int currentProgress = (int)((currentLen / downloadSumLen)*100);
 					string currentDownloadInfo = "("+currentProgress.ToString()+")";
 					LoadingPlane.SetLoadingOtherText(currentDownloadInfo);
 					yield return null;
