@@ -138,8 +138,7 @@ public class NetTransport : MonoBehaviour {
             DebugText.Log(netPacket.mid + "_" + netPacket.aid 
                 + " SendMsg:" + netPacket.json, GetDebugLevel(netData));
 
-            byte[] bytes = new byte[netPacket.json.Length];
-            bytes = Encoding.UTF8.GetBytes(netPacket.json);
+            byte[] bytes = Encoding.UTF8.GetBytes(netPacket.json);
             byte[] netBytes = bytes;
             if (netData.isByteEncrypt)
             {

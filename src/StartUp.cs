@@ -195,8 +195,7 @@ public class StartUp : MonoBehaviour
 		form.AddField ("version", NetInfo.Client_version);
 		int time = ToolText.GetTimeStamp ();
 		form.AddField ("time", time);
-		string devtype = string.Empty;
-		devtype="android";
+		string devtype = "android";
 		form.AddField("devtype",devtype);
 		form.AddField("channel", NetInfo.Channel_id);
 		form.AddField("zoneid", selectServerInfo.serverId);
