@@ -3,7 +3,7 @@
 /// </summary>
 public class NetInfo
 {
-	public static string Client_version = "1.5.0";
+	public static string Client_version = Config.APP_VERSION;
 	//gate签名密钥（占位，与YOUR_APP_KEY相同，发布时替换）
 	public static string GateSign = "YOUR_GATE_SIGN";
 	//游戏服协议信息

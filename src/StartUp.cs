@@ -71,7 +71,7 @@ public class StartUp : MonoBehaviour
 
 	private void Start()
 	{
-		NetInfo.Client_version = PlayerPrefs.GetString (VERSION_KEY, "1.5.0");
+		NetInfo.Client_version = PlayerPrefs.GetString (VERSION_KEY, Config.APP_VERSION);
 		ClearLastVersionData ();
 		if (Application.platform == RuntimePlatform.OSXEditor) {
 			SdkManager.Login ();
@@ -575,7 +575,7 @@ public class StartUp : MonoBehaviour
 	{
 		if (Config.IsChangeVersion()) {
 			DeleteAssetFile ();
-			NetInfo.Client_version = "1.5.0";
+			NetInfo.Client_version = Config.APP_VERSION;
 			PlayerPrefs.SetString(VERSION_KEY, NetInfo.Client_version);
 		}
 	}
